@@ -54,4 +54,75 @@ public sealed class PluginTests : IDisposable
         host.Dispose();
         Assert.False(Harmony.HasAnyPatches(UnlockAwarenessPlugin.ModGuid));
     }
+
+    [Fact]
+    public void Learning_IsRecordedOnlyForRealGainsOfTheLocalPlayer()
+    {
+        Host host = Load();
+        Recipe club = host.AddRecipe("$item_club", "$item_wood");
+        host.AddPiece("$item_hammer", "$piece_bench", "$item_wood");
+        Player bo = host.Spawn("Bo");
+        Player ada = host.Spawn("Ada");
+
+        bo.GetInventory().AddItem(host.NewItem("$item_wood"));
+        Assert.True(bo.IsRecipeKnown("$item_club"));
+        Assert.False(UnseenStore.HasAnyUnseen);
+        Assert.Empty(bo.m_customData);
+
+        host.Pickup("$item_wood");
+        Assert.True(UnseenStore.IsUnseen(UnlockKind.Recipe, "$item_club"));
+        Assert.True(UnseenStore.IsUnseen(UnlockKind.Piece, "$piece_bench"));
+        Assert.True(UnseenStore.IsUnseenItem("$item_wood"));
+
+        UnseenStore.MarkSeen(new[] { "r:$item_club", "p:$piece_bench", "i:$item_wood" });
+        host.Pickup("$item_wood");
+        AccessTools.Method(typeof(Player), "AddKnownRecipe").Invoke(ada, new object[] { club });
+        Assert.False(UnseenStore.HasAnyUnseen);
+
+        UnlockAwarenessPlugin.InventoryBadges.Value = false;
+        host.Pickup("$item_stone");
+        Assert.True(ada.IsKnownMaterial("$item_stone"));
+        Assert.False(UnseenStore.HasAnyUnseen);
+    }
+
+    [Fact]
+    public void UnseenSet_IsKeptInEachCharactersCustomData()
+    {
+        Host host = Load();
+        Player ada = host.Spawn("Ada");
+        host.Pickup("$item_wood");
+        Player bo = host.Spawn("Bo");
+        host.Pickup("$item_stone");
+        Assert.False(UnseenStore.IsUnseenItem("$item_wood"));
+
+        host.Spawn("Ada");
+        Assert.True(UnseenStore.IsUnseenItem("$item_wood"));
+        Assert.False(UnseenStore.IsUnseenItem("$item_stone"));
+        Assert.Equal("i:$item_stone", bo.m_customData["UnlockAwareness_Unseen"]);
+
+        UnseenStore.MarkSeen("i:$item_wood");
+        Assert.False(ada.m_customData.ContainsKey("UnlockAwareness_Unseen"));
+    }
+
+    [Fact]
+    public void FlagAllKnownOnce_FlagsWhatTheCharacterKnows_OnItsFirstSpawnWithTheSettingOnly()
+    {
+        Host host = Load();
+        host.AddRecipe("$item_club", "$item_wood");
+        host.AddPiece("$item_hammer", "$piece_bench", "$item_wood");
+        host.Spawn("Ada");
+        host.Pickup("$item_wood");
+        string[] learned = { "r:$item_club", "p:$piece_bench", "i:$item_wood" };
+        UnseenStore.MarkSeen(learned);
+
+        host.Plugin.Config["General", "FlagAllKnownOnce"].SetSerializedValue("true");
+        host.Spawn("Ada");
+        Assert.True(UnseenStore.IsUnseen(UnlockKind.Recipe, "$item_club"));
+        Assert.True(UnseenStore.IsUnseen(UnlockKind.Piece, "$piece_bench"));
+        Assert.False(UnseenStore.IsUnseenItem("$item_wood"));
+
+        UnseenStore.MarkSeen(learned);
+        host.Spawn("Ada");
+        Assert.False(UnseenStore.HasAnyUnseen);
+    }
 }
