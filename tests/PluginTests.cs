@@ -125,4 +125,53 @@ public sealed class PluginTests : IDisposable
         host.Spawn("Ada");
         Assert.False(UnseenStore.HasAnyUnseen);
     }
+
+    [Fact]
+    public void CraftingList_BadgesUnseenRows_SelectAndMarkAllClearTheListedOnes()
+    {
+        Host host = Load();
+        host.AddRecipe("$item_club", "$item_wood");
+        Recipe torch = host.AddRecipe("$item_torch", "$item_wood");
+        host.AddRecipe("$item_axe", "$item_stone");
+        Player ada = host.Spawn("Ada");
+        host.Pickup("$item_wood");
+        host.OpenCrafting();
+        Button[] rows = host.Entries();
+        Button markAll = host.MarkAllButton();
+        Assert.All(rows, row => Assert.StartsWith("!", Host.Mark(row)));
+        Assert.Equal("Mark all as seen (2)", Tooltip(markAll));
+
+        rows[0].Click();
+        Assert.Equal("", Host.Mark(rows[0]));
+        Assert.False(UnseenStore.IsUnseen(UnlockKind.Recipe, "$item_club"));
+        Assert.Equal("Mark all as seen (1)", Tooltip(markAll));
+
+        // A row for an item instance is not badged; a recipe learned after the list was drawn is not listed.
+        AccessTools.Method(typeof(InventoryGui), "AddRecipeToList").Invoke(host.Gui, new object[] { ada, torch, host.NewItem("$item_torch"), true });
+        Assert.Equal("", Host.Mark(host.Entries().Last()));
+        host.Pickup("$item_stone");
+
+        markAll.Click();
+        Assert.All(host.Entries(), row => Assert.Equal("", Host.Mark(row)));
+        Assert.False(UnseenStore.IsUnseen(UnlockKind.Recipe, "$item_torch"));
+        Assert.True(UnseenStore.IsUnseen(UnlockKind.Recipe, "$item_axe"));
+        Assert.Equal("Mark all as seen", Tooltip(markAll));
+        Assert.False(markAll.interactable);
+        Assert.False(markAll.transform.Find("Glow").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void BadgeColor_FromTheConfigFile_ColoursBothMarks()
+    {
+        Host host = Load("[General]\nLearnFromContainers = false\n[Badge]\nColor = 00FF00FF\n");
+        host.AddRecipe("$item_club", "$item_wood");
+        host.Spawn("Ada");
+        host.Pickup("$item_wood");
+        host.OpenCrafting();
+        Assert.Equal("! " + new Color(0f, 1f, 0f), Host.Mark(host.Entries().Single()));
+
+        host.OpenInventory("$item_stone");
+        host.Gui.UpdateInventory();
+        Assert.Equal("? " + new Color(0f, 1f, 0f), Host.Mark(Slot(host.ContainerGrid, "$item_stone")));
+    }
 }
