@@ -161,6 +161,36 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
+    public void BuildMenu_BadgesUnseenPieces_MarkAllClearsTheHeldToolsOnly()
+    {
+        Host host = Load();
+        host.AddPiece("$item_hammer", "$piece_bench", "$item_wood");
+        host.AddPiece("$item_hammer", "$piece_wall", "$item_wood");
+        host.AddPiece("$item_hoe", "$piece_path", "$item_wood");
+        host.Spawn("Ada");
+        host.Pickup("$item_wood");
+        host.OpenBuild("$item_hammer");
+        Button[] pieces = host.Entries();
+        Button markAll = host.MarkAllButton();
+        Assert.All(pieces, piece => Assert.StartsWith("!", Host.Mark(piece)));
+        Assert.Equal("Mark all as seen (2)", Tooltip(markAll));
+
+        pieces[0].Click();
+        Assert.Equal("", Host.Mark(pieces[0]));
+        Assert.Equal("Mark all as seen (1)", Tooltip(markAll));
+        UnseenStore.MarkUnseen(UnlockKind.Piece, "$piece_bench");
+        Assert.Equal("Mark all as seen (2)", Tooltip(markAll));
+
+        markAll.Click();
+        Assert.All(pieces, piece => Assert.Equal("", Host.Mark(piece)));
+        Assert.False(markAll.interactable);
+        Assert.True(UnseenStore.IsUnseen(UnlockKind.Piece, "$piece_path"));
+        host.OpenBuild("$item_hoe");
+        Assert.StartsWith("!", Host.Mark(host.Entries().Single()));
+        Assert.Equal("Mark all as seen (1)", Tooltip(markAll));
+    }
+
+    [Fact]
     public void BadgeColor_FromTheConfigFile_ColoursBothMarks()
     {
         Host host = Load("[General]\nLearnFromContainers = false\n[Badge]\nColor = 00FF00FF\n");
