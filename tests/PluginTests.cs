@@ -191,6 +191,65 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
+    public void InventoryGrid_BadgesNewItems_UntilClickedOrRightClicked()
+    {
+        Host host = Load();
+        host.Spawn("Ada");
+        host.Pickup("$item_wood");
+        host.Pickup("$item_stone");
+        host.Pickup("$item_resin");
+        host.OpenInventory();
+        host.Gui.UpdateInventory();
+        InventoryGrid grid = host.Gui.m_playerGrid;
+        Assert.StartsWith("!", Host.Mark(Slot(grid, "$item_wood")));
+
+        host.Click("$item_wood", false);
+        host.Click("$item_stone", true);
+        host.Gui.UpdateInventory();
+        Assert.Equal("", Host.Mark(Slot(grid, "$item_wood")));
+        Assert.Equal("", Host.Mark(Slot(grid, "$item_stone")));
+        Assert.StartsWith("!", Host.Mark(Slot(grid, "$item_resin")));
+
+        UnlockAwarenessPlugin.InventoryBadges.Value = false;
+        host.Gui.UpdateInventory();
+        Assert.Equal("", Host.Mark(Slot(grid, "$item_resin")));
+    }
+
+    [Fact]
+    public void Container_WithLearnFromContainers_LearnsItsItemsAndWhatTheyUnlock()
+    {
+        Host host = Load();
+        host.AddRecipe("$item_axe", "$item_stone");
+        Player ada = host.Spawn("Ada");
+        host.OpenInventory("$item_stone");
+        host.Gui.UpdateInventory();
+
+        Assert.True(ada.IsKnownMaterial("$item_stone"));
+        Assert.True(UnseenStore.IsUnseen(UnlockKind.Recipe, "$item_axe"));
+        Assert.StartsWith("!", Host.Mark(Slot(host.ContainerGrid, "$item_stone")));
+    }
+
+    [Fact]
+    public void Container_WithoutLearnFromContainers_MarksUnknownItemsUntilTaken()
+    {
+        Host host = Load("[General]\nLearnFromContainers = false\n");
+        Player ada = host.Spawn("Ada");
+        host.OpenInventory("$item_stone", "$item_wood");
+        host.Gui.UpdateInventory();
+        Assert.StartsWith("?", Host.Mark(Slot(host.ContainerGrid, "$item_stone")));
+        Assert.False(ada.IsKnownMaterial("$item_stone"));
+
+        host.Click("$item_stone", false);
+        host.Gui.UpdateInventory();
+        Assert.StartsWith("!", Host.Mark(Slot(host.Gui.m_playerGrid, "$item_stone")));
+        Assert.StartsWith("?", Host.Mark(Slot(host.ContainerGrid, "$item_wood")));
+
+        UnlockAwarenessPlugin.ContainerBadges.Value = false;
+        host.Gui.UpdateInventory();
+        Assert.Equal("", Host.Mark(Slot(host.ContainerGrid, "$item_wood")));
+    }
+
+    [Fact]
     public void BadgeColor_FromTheConfigFile_ColoursBothMarks()
     {
         Host host = Load("[General]\nLearnFromContainers = false\n[Badge]\nColor = 00FF00FF\n");
