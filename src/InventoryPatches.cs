@@ -81,7 +81,7 @@ internal static class InventoryPatches
             // Row-major index: in an 8-wide grid, position (3, 2) is 2 × 8 + 3 = 19. Out-of-range
             // positions are dropped.
             int index = item.m_gridPos.y * s_width + item.m_gridPos.x;
-            if (index >= 0 && index < capacity) s_slots[index] = item;
+            if (item.m_gridPos.x >= 0 && item.m_gridPos.x < s_width && index >= 0 && index < capacity) s_slots[index] = item;
         }
     }
 

@@ -216,6 +216,22 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
+    public void InventoryGrid_AnItemPastTheGridsEdge_BadgesNoOtherSlot()
+    {
+        Host host = Load();
+        Player ada = host.Spawn("Ada");
+        host.Pickup("$item_wood");
+        host.Pickup("$item_stone");
+        UnseenStore.MarkSeen("i:$item_wood");
+        // In the 8-wide grid, (8, 0) would fall on the index of (0, 1), where the seen wood lies.
+        ada.GetInventory().GetAllItems()[0].m_gridPos = new Vector2i(0, 1);
+        ada.GetInventory().GetAllItems()[1].m_gridPos = new Vector2i(8, 0);
+        host.OpenInventory();
+        host.Gui.UpdateInventory();
+        Assert.Equal("", Host.Mark(Slot(host.Gui.m_playerGrid, "$item_wood")));
+    }
+
+    [Fact]
     public void Container_WithLearnFromContainers_LearnsItsItemsAndWhatTheyUnlock()
     {
         Host host = Load();
