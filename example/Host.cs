@@ -228,12 +228,12 @@ public sealed class Host : IDisposable
     // What the local player has recorded, and what the open panel shows, drawn once more.
     private void Print(TextWriter output)
     {
+        if (m_panel == "inventory") Gui.UpdateInventory();
         Player player = Player.m_localPlayer;
         output.WriteLine($"{player.gameObject.name}: " +
                          string.Join(", ", player.m_customData.Select(data => $"{data.Key} = {data.Value}")));
         if (m_panel == "inventory")
         {
-            Gui.UpdateInventory();
             foreach (InventoryGrid grid in Gui.GetComponentsInChildren<InventoryGrid>(false))
             {
                 output.WriteLine(grid == Gui.m_playerGrid ? "inventory:" : "container:");
