@@ -106,7 +106,7 @@ namespace UnlockAwareness
             tmp.alignment = TextAlignmentOptions.Center;
             tmp.textWrappingMode = TextWrappingModes.NoWrap;
             tmp.raycastTarget = false;
-            tmp.outlineColor = (Color32)new Color(0f, 0f, 0f, 0.9f);
+            tmp.outlineColor = new Color(0f, 0f, 0f, 0.9f);
             tmp.outlineWidth = 0.25f;
 
             // Starts inactive so it appears only once a page is found empty.
@@ -126,7 +126,6 @@ namespace UnlockAwareness
             // Without RepairSimple the row step is estimated as the Repair button's height plus 16
             // units of spacing.
             float rowHeight = repairSimple != null ? repairSimple.sizeDelta.y : repairRect.sizeDelta.y + 16f;
-            float buttonGap = rowHeight;
 
             // Non-interactable backing plate copied from RepairSimple, placed one
             // row below it, behind the Repair button copy.
@@ -136,7 +135,7 @@ namespace UnlockAwareness
                 backingGo.name = "UnlockAwareness_MarkAllBacking";
                 RectTransform backingRect = (RectTransform)backingGo.transform;
                 // Placed exactly one row below RepairSimple so it lines up under the new button.
-                backingRect.anchoredPosition = repairSimple.anchoredPosition - new Vector2(0f, buttonGap);
+                backingRect.anchoredPosition = repairSimple.anchoredPosition - new Vector2(0f, rowHeight);
                 // The sibling index right after RepairSimple keeps the plate drawn behind the
                 // later button copy.
                 backingRect.SetSiblingIndex(repairSimple.GetSiblingIndex() + 1);

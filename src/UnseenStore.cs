@@ -162,16 +162,15 @@ namespace UnlockAwareness
         private static void Save()
         {
             s_version++;
-            Player player = s_owner;
             if (s_unseen.Count == 0)
             {
                 // An empty set removes the key rather than storing an empty string.
-                player.m_customData.Remove(CustomDataKey);
+                s_owner.m_customData.Remove(CustomDataKey);
             }
             else
             {
                 // Names must not contain ';', or they would split into separate keys on reload.
-                player.m_customData[CustomDataKey] = string.Join(Separator.ToString(), s_unseen);
+                s_owner.m_customData[CustomDataKey] = string.Join(Separator.ToString(), s_unseen);
             }
             // Indicator UI subscribes so it reacts to changes instantly.
             Changed?.Invoke();
