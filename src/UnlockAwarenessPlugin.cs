@@ -10,7 +10,7 @@ public class UnlockAwarenessPlugin : BaseUnityPlugin
 {
     public const string ModGuid = "com.prirotra.unlockawareness";
     public const string ModName = "UnlockAwareness";
-    public const string ModVersion = "1.2.1";
+    public const string ModVersion = PluginInfo.Version;
 
     internal static BepInEx.Logging.ManualLogSource Log;
     internal static ConfigEntry<bool> FlagAllKnownOnce;
