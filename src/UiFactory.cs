@@ -74,7 +74,7 @@ namespace UnlockAwareness
             return badge;
         }
 
-        // Little "?" badge for empty pages
+        // Little "?" badge for container items the player has never had
         public static GameObject GetOrCreateUnknownBadge(Transform parent, TMP_Text styleSource, float fontSize, Vector2 anchor, Vector2 offset)
         {
             Transform existing = parent.Find(UnknownBadgeName);
@@ -109,7 +109,7 @@ namespace UnlockAwareness
             tmp.outlineColor = new Color(0f, 0f, 0f, 0.9f);
             tmp.outlineWidth = 0.25f;
 
-            // Starts inactive so it appears only once a page is found empty.
+            // Starts inactive so it appears only once its slot holds an unknown item.
             go.SetActive(false);
             return go;
         }
